@@ -14,7 +14,7 @@ namespace welvinex {
     public partial class Form1 : Form {
 
         SMTRecognition_WebCam.Form_msg pw1 = new SMTRecognition_WebCam.Form_msg();
-        public static string api_url_main = "http://updates.example";
+        public static string api_url_main = "https://updates.example";
         string get_dirlists = "";
         public Form1() {
             InitializeComponent();

@@ -47,6 +47,8 @@ namespace welvinex.Tests {
 
         // One xdotool for all runs: Xvfb may drop a client that connects while another does.
         static Process keys;
+        // Mono's trust store for the runs, holding the stand-in server's test certificate.
+        static readonly string Config = Path.Combine(Path.GetTempPath(), "welvinex-config");
 
         // Starts welvinex.exe and presses Return on each message box until it exits.
         static void Run(string dir, string proxy) {
@@ -54,10 +56,14 @@ namespace welvinex.Tests {
                 keys = Process.Start(new ProcessStartInfo("xdotool", "-") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
                 keys.StandardInput.WriteLine("getdisplaygeometry");
                 keys.StandardOutput.ReadLine();
+                var sync = new ProcessStartInfo("cert-sync", "--user \"" + Path.Combine(Stubs, "updates.example.pem") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+                sync.EnvironmentVariables["XDG_CONFIG_HOME"] = Config;
+                Process.Start(sync).WaitForExit();
             }
             var psi = new ProcessStartInfo("mono", "welvinex.exe") { WorkingDirectory = dir, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["http_proxy"] = proxy;
+            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Config;
             using (Process p = Process.Start(psi)) {
                 for (int i = 0; i < 120 && !p.WaitForExit(500); i++) {
                     keys.StandardInput.WriteLine("key Return");
