@@ -208,7 +208,9 @@ namespace welvinex {
                     try {
                         System.Diagnostics.Process.Start(Application.StartupPath + "\\AutoKeil.exe");
                         System.Environment.Exit(0);
-                    } catch { }
+                    } catch (Exception ex) {
+                        System.Windows.Forms.MessageBox.Show(ex.Message+ex.StackTrace);
+                    }
                 } else {
                     MessageBox.Show(" 无更新文件，无法更新！");
                 }
