@@ -125,12 +125,12 @@ namespace welvinex {
                             int tryok = 0;
                             int need_kill_process_stat = 0;
                             try {
-                                foreach (Process csDiskUsageInfo in Process.GetProcesses()) {
-                                    if (csDiskUsageInfo.ProcessName.ToLower() == "autokeil") {
+                                foreach (Process process in Process.GetProcesses()) {
+                                    if (process.ProcessName.ToLower() == "autokeil") {
                                         need_kill_process_stat = 1;
                                         try {
-                                            csDiskUsageInfo.Kill();
-                                            csDiskUsageInfo.WaitForExit();
+                                            process.Kill();
+                                            process.WaitForExit();
                                             tryok = 1;
                                             break;
                                         } catch (Win32Exception win32Ex) {
