@@ -98,8 +98,7 @@ namespace welvinex {
                     wc0.Credentials = CredentialCache.DefaultCredentials;
                     
                         byte[] mmFileData0 = wc0.DownloadData(api_url_main+"/api_servers/listdel.aspx");
-                        var data = System.Text.Encoding.UTF8.GetString(mmFileData0);
-                        get_dirlists = data;
+                        get_dirlists = System.Text.Encoding.UTF8.GetString(mmFileData0);
                     
                 } catch(Exception ex0) {
                     System.Windows.Forms.MessageBox.Show(ex0.Message+ex0.StackTrace);
