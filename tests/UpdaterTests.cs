@@ -83,7 +83,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job1_AppliesUpdate() {
+        public void AppliesStagedUpdate() {
             string dir = Install("app");
             foreach (string d in new[] { "olddir", "keepdir", "nopub_data" }) Directory.CreateDirectory(Path.Combine(dir, d));
             foreach (string f in new[] { "old.txt", "keep.txt", "is_simu.ini" }) File.WriteAllText(Path.Combine(dir, f), "old");
@@ -103,7 +103,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job1_InShenmuV2Folder_DeletesUnlistedFiles() {
+        public void AppliesUpdate_InShenmuV2Folder_DeletesUnlistedFiles() {
             string dir = Install("深木V2");
             File.WriteAllText(Path.Combine(dir, "other.txt"), "old");
             Stage(dir, 1000000);
@@ -113,7 +113,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job2_WithoutMarkerPair_ChangesNothing() {
+        public void WithoutMarkerPair_ChangesNothing() {
             string dir = Install("app");
             Stage(dir, 1000000);
             File.Delete(Path.Combine(dir, "updatedownok.ini"));
@@ -123,7 +123,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job3_WithoutServerOrValidList_KeepsStagedUpdate() {
+        public void WithoutServerOrValidList_KeepsStagedUpdate() {
             string dir = Install("app");
             File.WriteAllText(Path.Combine(dir, "old.txt"), "old");
             Stage(dir, 1000000);
@@ -136,7 +136,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job5_SmallZip_KeepsMarkersAndDeletesNothing() {
+        public void SmallZip_KeepsMarkersAndDeletesNothing() {
             string dir = Install("app");
             File.WriteAllText(Path.Combine(dir, "old.txt"), "old");
             Stage(dir, 1000);
@@ -145,7 +145,7 @@ namespace welvinex.Tests {
         }
 
         [Fact]
-        public void Job6_GetMD5HashFromFile() {
+        public void GetMD5HashFromFile() {
             string file = Path.Combine(Directory.CreateDirectory(root).FullName, "abc.txt");
             File.WriteAllText(file, "abc");
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Form1.GetMD5HashFromFile(file));
